@@ -2,16 +2,10 @@ using BepInEx;
 using Alexandria.ItemAPI;
 using Alexandria.Misc;
 using Gungeon;
-using ItemAPI;
-using MonoMod;
-using MonoMod.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Brave;
-using RogueSynergy;
 using SaveAPI;
-using UnityEngine.SceneManagement;
 
 namespace ScienceGunMad
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Gungeon;
-using ItemAPI;
-using MonoMod;
 using Alexandria.ItemAPI;
 using Alexandria.Misc;
 

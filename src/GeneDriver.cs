@@ -7,9 +7,7 @@ using Gungeon;
 using Alexandria.ItemAPI;
 using System.Reflection;
 using Dungeonator;
-using MonoMod.RuntimeDetour;
 using Alexandria.Misc;
-using Alexandria.EnemyAPI;
 
 namespace ScienceGunMad
 {

@@ -1,16 +1,9 @@
 using System;
 using Gungeon;
 using UnityEngine;
-using ModTheGungeon;
-using GenericSGM;
 using Alexandria.ItemAPI;
-using Alexandria.AdvancedBehaviourAPI;
-using Alexandria.EnemyAPI;
-using Alexandria.BreakableAPI;
-using FullInspector;
 using Alexandria.Misc;
 
-using static ScienceGunMad.StaticReferences;
 
 namespace ScienceGunMad
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Gungeon;
-using ItemAPI;
-using MonoMod;
 using Alexandria.ItemAPI;
 using Alexandria.Misc;
 

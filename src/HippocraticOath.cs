@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Gungeon;
-using ModTheGungeon;
 using Alexandria.ItemAPI;
 using Alexandria.Misc;
 
-using MonoMod.RuntimeDetour;
 
-using static ScienceGunMad.StaticReferences;
 
 namespace ScienceGunMad
 {

@@ -3,16 +3,8 @@ using UnityEngine;
 
 using Alexandria;
 using Alexandria.ItemAPI;
-using Alexandria.PrefabAPI;
-using Alexandria.EnemyAPI;
 using Alexandria.Misc;
-using Alexandria.DungeonAPI;
 using Alexandria.CharacterAPI;
-using Alexandria.BreakableAPI;
-using Alexandria.VisualAPI;
-using Alexandria.ItemAPI.Toolboxes;
-using Alexandria.BossAPI;
-using MonoMod.RuntimeDetour;
 
 namespace ScienceGunMad
 {

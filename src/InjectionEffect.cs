@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Alexandria.VFXAPI;
 using Alexandria.Misc;
 
 namespace ScienceGunMad

@@ -1,6 +1,5 @@
 using Alexandria.CharacterAPI;
 using BepInEx;
-using MonoMod.RuntimeDetour;
 using SaveAPI;
 using System;
 using System.Collections.Generic;

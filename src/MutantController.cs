@@ -5,7 +5,6 @@ using UnityEngine;
 using Dungeonator;
 using Alexandria.Misc;
 using Alexandria.ItemAPI;
-using Alexandria.EnemyAPI;
 
 namespace ScienceGunMad
 {

@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
 using BepInEx;
-using ETGGUI;
 using UnityEngine;
 using Gungeon;
-using ItemAPI;
-using MonoMod;
-using MonoMod.RuntimeDetour;
 using Dungeonator;
 using System.Collections;
 using Alexandria.ItemAPI;
 using Random = UnityEngine.Random;
 using Alexandria.Misc;
 using SaveAPI;
-using MonoMod.Utils;
-using Alexandria.EnemyAPI;
 
 namespace ScienceGunMad
 {
@@ -27,7 +21,7 @@ namespace ScienceGunMad
             
             CustomActions.OnAnyHealthHaverDie += AnyHealthHaverKilled;
             // geneID must be set before any kill is handled, or no player identity will match it.
-            geneID = ETGModCompatibility.ExtendEnum<PlayableCharacters>("exampledev.etg.sciencegunmad", "Geneticist");
+            geneID = ETGModCompatibility.ExtendEnum<PlayableCharacters>(Module.GUID, "Geneticist");
         }
         public static void AnyHealthHaverKilled(HealthHaver target)
         {
