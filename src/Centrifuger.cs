@@ -408,6 +408,9 @@ namespace ScienceGunMad
                         center.aiActor.CanTargetEnemies = false;
                     }
                 }
+                // The enemy is done with, so the second run (from ImDestroyed, once ForceDestruction
+                // below fires OnDestruction) neither spits nor stuns again.
+                center = null;
             }
             
             // Non-short-circuit &, so doDestroy is read even when self is null.
