@@ -153,7 +153,7 @@ public class CentrifugerTests
         Host.Run(2f * Frame);
 
         Assert.Empty(Orbiters());
-        Assert.Empty(CentrifugerBullets.orbiters.Where(live => live.center == enemy.specRigidbody));
+        Assert.DoesNotContain(CentrifugerBullets.orbiters, live => live.center == enemy.specRigidbody);
         if (orbiterDestroyed)
         {
             Assert.Equal((2f, true), (shoot.Cooldown, enemy.CanTargetPlayers));

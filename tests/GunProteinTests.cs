@@ -119,7 +119,7 @@ public class GunProteinTests
             crossbow.GetComponent<ExtantGunModifiers.DimerUpSynergyModifier>().PostProcessProjectile(shot);
         }
         Host.Step(Frame);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>().Where(projectile => projectile.Owner == shot.Owner));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>(), projectile => projectile.Owner == shot.Owner);
         Host.Run(0.1f);
 
         List<Projectile> fired = UnityEngine.Object.FindObjectsOfType<Projectile>().Where(projectile => projectile.Owner == shot.Owner).ToList();
