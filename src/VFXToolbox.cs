@@ -31,10 +31,6 @@ namespace ScienceGunMad
                 sprite.renderer.material.EnableKeyword("EMISSIVE_ON");
                 sprite.renderer.material.SetFloat("_EmissivePower", emissivePower);
             }
-            if (emissiveColour.HasValue)
-            {
-                sprite.color = emissiveColour.Value;
-            }
             tk2dSpriteAnimator animator = vfx.AddComponent<tk2dSpriteAnimator>();
             animator.DefaultClip = new tk2dSpriteAnimationClip
             {

@@ -206,10 +206,10 @@ public class MutantTests
     }
 
     [Fact]
-    public void SelfShuntingPuntsAtTheTargetAndSmacksEachTouchedEnemyOnce()
+    public void SelfShuntingPuntsAtTheTargetSmacksEachTouchedEnemyOnceAndFiresExhaustBackwards()
     {
         PlayerController player = World.NewRun();
-        MutantController mutant = Companion(player, false, new Vector2(25f, 20f), out AIActor target, TraitType.SELF_SHUNT);
+        MutantController mutant = Companion(player, false, new Vector2(25f, 20f), out AIActor target, TraitType.SELF_SHUNT, TraitType.BULLET_EXHAUST_SHUNT);
         AIActor bystander = World.Enemy(new Vector2(20.5f, 20f), 100f);
 
         Host.Run(2.1f);
@@ -224,6 +224,14 @@ public class MutantTests
         Host.Run(0.4f);
         Assert.Equal(100f, latecomer.healthHaver.currentHealth);
         Assert.Equal(100f, target.healthHaver.currentHealth);
+        List<Projectile> exhaust = World.ProjectilesOwnedBy(player);
+        Assert.True(exhaust.Count >= 4 && exhaust.Count % 2 == 0);
+        Assert.Equal(exhaust.Count / 2, exhaust.Count(shot => Angle(shot) > 180f));
+        Assert.All(exhaust, shot =>
+        {
+            Assert.InRange(Math.Abs(Angle(shot) - 180f), 37.5f, 52.5f);
+            Assert.False(shot.GetComponent<MotionChange>().SporeDrift);
+        });
     }
 
     [Fact]
