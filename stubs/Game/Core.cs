@@ -414,7 +414,6 @@ public class StatModifier
     public enum ModifyMethod
     {
         ADDITIVE,
-        MULTIPLICATIVE,
     }
 }
 

@@ -68,12 +68,9 @@ public class tk2dBaseSprite : BraveBehaviour
 
     public enum Anchor
     {
-        LowerLeft,
         LowerCenter,
-        LowerRight,
         MiddleLeft,
         MiddleCenter,
-        MiddleRight,
     }
 }
 
