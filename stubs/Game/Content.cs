@@ -150,7 +150,7 @@ internal static class VanillaContent
         }
     }
 
-    internal static Projectile NewProjectile(string name, float damage, float speed)
+    private static Projectile NewProjectile(string name, float damage, float speed)
     {
         GameObject gameObject = new GameObject(name);
         gameObject.AddComponent<tk2dSprite>().SetSpriteByName(name);
