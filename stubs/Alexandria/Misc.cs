@@ -37,11 +37,8 @@ namespace Alexandria.Misc
         public static void ReflectBullet(Projectile p, bool retargetReflectedBullet, GameActor newOwner, float minReflectedBulletSpeed, bool doPostProcessing, float scaleModifier, float baseDamage, float spread)
         {
             p.Owner = newOwner;
-            Vector2 direction = p.Direction * -1f;
-            if (retargetReflectedBullet && p.GetVectorToNearestEnemy() != Vector2.zero)
-            {
-                direction = p.GetVectorToNearestEnemy();
-            }
+            Vector2 toEnemy = retargetReflectedBullet ? p.GetVectorToNearestEnemy() : Vector2.zero;
+            Vector2 direction = toEnemy != Vector2.zero ? toEnemy : p.Direction * -1f;
             p.SendInDirection(BraveMathCollege.DegreesToVector(direction.ToAngle() + UnityEngine.Random.Range(-spread, spread) / 2f), false);
             p.baseData.speed = Math.Max(p.baseData.speed, minReflectedBulletSpeed);
             p.UpdateSpeed();
