@@ -35,7 +35,7 @@ public class AutoclaverTests
 
     private static bool CleanerVfxOn(AIActor enemy)
     {
-        return UnityEngine.Object.FindObjectsOfType<tk2dSprite>().Any(sprite => sprite.gameObject.name == "Midair Death 228(Clone)" && sprite.transform.parent == enemy.transform);
+        return World.SpritesNamed("Midair Death 228(Clone)").Any(sprite => sprite.transform.parent == enemy.transform);
     }
 
     [Fact]

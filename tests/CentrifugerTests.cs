@@ -33,7 +33,7 @@ public class CentrifugerTests
 
     private static bool Centrifuged(AIActor enemy)
     {
-        return UnityEngine.Object.FindObjectsOfType<tk2dSprite>().Any(sprite => sprite.gameObject.name == "centrifuged(Clone)" && sprite.transform.parent == enemy.transform);
+        return World.SpritesNamed("centrifuged(Clone)").Any(sprite => sprite.transform.parent == enemy.transform);
     }
 
     [Fact]

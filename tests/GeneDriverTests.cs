@@ -49,7 +49,7 @@ public class GeneDriverTests
         Assert.Equal("1", driver.GetLabel());
         Host.Step(Frame);
         Assert.False(first);
-        tk2dSprite dissolving = UnityEngine.Object.FindObjectsOfType<tk2dSprite>().Single(sprite => sprite.gameObject.name == "suck image");
+        tk2dSprite dissolving = World.SpritesNamed("suck image").Single();
         Host.Run(0.5f);
         Assert.Equal(new[] { "TRIPLE_SHOT" }, RisingText());
         Host.Run(0.6f);
@@ -143,7 +143,7 @@ public class GeneDriverTests
 
         Assert.False(driver);
         SpentDriver spent = player.activeItems.OfType<SpentDriver>().Single();
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<tk2dSprite>(), sprite => sprite.gameObject.name == "Implosion Ring(Clone)");
+        Assert.NotEmpty(World.SpritesNamed("Implosion Ring(Clone)"));
         AIActor enemy = World.Enemy(new Vector2(30f, 20f), 50f);
         Assert.True(spent.Use(player));
         Projectile tether = World.ProjectilesOwnedBy(player).Single();

@@ -119,10 +119,10 @@ public class GunProteinTests
             crossbow.GetComponent<ExtantGunModifiers.DimerUpSynergyModifier>().PostProcessProjectile(shot);
         }
         Host.Step(Frame);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>(), projectile => projectile.Owner == shot.Owner);
+        Assert.Single(World.ProjectilesOwnedBy(shot.Owner));
         Host.Run(0.1f);
 
-        List<Projectile> fired = UnityEngine.Object.FindObjectsOfType<Projectile>().Where(projectile => projectile.Owner == shot.Owner).ToList();
+        List<Projectile> fired = World.ProjectilesOwnedBy(shot.Owner);
         Assert.Equal(1 + shadows, fired.Count);
         Assert.All(fired, projectile => Assert.Equal(shot.baseData.damage, projectile.baseData.damage));
     }

@@ -48,7 +48,7 @@ public class InjectionTests
         Assert.Equal(new Vector2(5f, 0f), enemy.knockbackDoer.LastKnockback);
         Assert.Null(enemy.GetComponent<InjectedComponent>());
         Assert.False(HasStickyVfx(enemy));
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<tk2dSprite>(), sprite => sprite.gameObject.name == "Lil Goopy(Clone)");
+        Assert.NotEmpty(World.SpritesNamed("Lil Goopy(Clone)"));
     }
 
     [Fact]

@@ -104,6 +104,14 @@ public static class World
         return UnityEngine.Object.FindObjectsOfType<Projectile>().Where(projectile => projectile.Owner == owner && !projectile.GetComponent<BeamController>()).ToList();
     }
 
+    /// <summary>
+    /// The live sprites on objects of that name.
+    /// </summary>
+    public static List<tk2dSprite> SpritesNamed(string objectName)
+    {
+        return UnityEngine.Object.FindObjectsOfType<tk2dSprite>().Where(sprite => sprite.gameObject.name == objectName).ToList();
+    }
+
     public static float NormalisedAngle(float angle)
     {
         return ((angle % 360f) + 360f) % 360f;
