@@ -49,13 +49,15 @@ public class AutoclaverTests
     }
 
     [Theory]
-    [InlineData(50f, 48f, 0)]
-    [InlineData(2f, 0f, 1)]
-    public void WithNoEffectsNothingExtraIsDealtAndAFatalHitChangesNothing(float health, float healthAfter, int effectsLeft)
+    [InlineData(50f, 0)]
+    [InlineData(2f, 1)]
+    public void WithNoEffectsNothingExtraIsDealtAndAFatalHitChangesNothing(float health, int effectsLeft)
     {
         AIActor enemy = Autoclave(health, effectsLeft > 0 ? new[] { MutantController.hotLeadEffect } : new GameActorEffect[0]);
 
-        Assert.Equal(healthAfter, enemy.healthHaver.currentHealth);
+        // The killed enemy has left the world; the one that lives took only the shot's 2.
+        Assert.Equal(effectsLeft == 0, (bool)enemy);
+        Assert.Equal(health - 2f, enemy ? enemy.healthHaver.currentHealth : 0f);
         Assert.Equal(effectsLeft, enemy.m_activeEffects.Count);
         Assert.False(CleanerVfxOn(enemy));
     }

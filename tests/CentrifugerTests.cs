@@ -110,23 +110,37 @@ public class CentrifugerTests
         Assert.True(enemy.CanTargetPlayers);
     }
 
-    [Fact]
-    public void UnderRegungitationTheEndingEnemySpitsFiveBulletsOnce()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void UnderRegungitationTheEndingEnemySpitsFiveBulletsOnce(bool killedInOrbit)
     {
         PlayerController player = World.NewRun();
         Gun centrifuger = World.Give<Gun>(player, "sgm:centrifuger");
         World.Give<PassiveItem>(player, "meatbun");
         AIActor enemy = World.Enemy(new Vector2(25f, 20f), 100f);
+        SpeculativeRigidbody body = enemy.specRigidbody;
         Hit(centrifuger, enemy);
 
-        Host.Run(10.1f);
+        if (killedInOrbit)
+        {
+            // The effect ends at the death, and the enemy leaves the world.
+            enemy.healthHaver.ApplyDamage(100f, Vector2.zero, "test", CoreDamageTypes.None, DamageCategory.Normal);
+            Host.Step(Frame);
+            Assert.False(enemy);
+            Assert.Empty(Orbiters());
+        }
+        else
+        {
+            Host.Run(10.1f);
+        }
 
         Projectile[] spit = UnityEngine.Object.FindObjectsOfType<Projectile>().Where(bullet => bullet.sprite.CurrentSpriteName == "Bullet 207").ToArray();
         Assert.Equal(5, spit.Length);
         Assert.All(spit, bullet =>
         {
             Assert.Same(player, bullet.Owner);
-            Assert.Contains(enemy.specRigidbody, bullet.specRigidbody.ghostCollisionExceptions);
+            Assert.Contains(body, bullet.specRigidbody.ghostCollisionExceptions);
         });
     }
 

@@ -14,11 +14,23 @@ public class WombulletsMedMateTests
         return UnityEngine.Object.FindObjectsOfType<MutantController>();
     }
 
-    private static void Kill(PlayerController player, AIActor enemy, int times, bool fatal = true)
+    /// <summary>
+    /// The player gives itself gun 56 and stands by an enemy that keeps the room from clearing.
+    /// </summary>
+    private static Gun Armed(PlayerController player, out AIActor bystander)
     {
-        for (int i = 0; i < times; i++)
+        bystander = World.Enemy(new Vector2(60f, 60f), 100f);
+        return World.Give<Gun>(player, PickupObjectDatabase.GetById(56));
+    }
+
+    /// <summary>
+    /// Gun 56 shoots that many enemies of 1 health dead at the position, one by one.
+    /// </summary>
+    private static void Kill(Gun gun, Vector2 position, int enemies)
+    {
+        for (int i = 0; i < enemies; i++)
         {
-            player.OnAnyEnemyReceivedDamage(10f, fatal, enemy.healthHaver);
+            gun.Fire().HitEnemy(World.Enemy(position, 1f).specRigidbody);
         }
     }
 
@@ -27,12 +39,15 @@ public class WombulletsMedMateTests
     {
         PlayerController player = World.NewRun();
         World.Give<Wombullets>(player, "sgm:wombullets");
-        AIActor enemy = World.Enemy(new Vector2(30f, 30f));
+        Gun gun = Armed(player, out AIActor bystander);
 
-        Kill(player, enemy, 5);
-        Kill(player, enemy, 3, false);
+        Kill(gun, new Vector2(30f, 30f), 5);
+        for (int i = 0; i < 3; i++)
+        {
+            gun.Fire().HitEnemy(bystander.specRigidbody);
+        }
         Assert.Empty(Mutants());
-        Kill(player, enemy, 1);
+        Kill(gun, new Vector2(30f, 30f), 1);
 
         MutantController mutant = Mutants().Single();
         GeneDriver.GeneticProfile profile = mutant.profile;
@@ -47,9 +62,9 @@ public class WombulletsMedMateTests
         Assert.Equal(2, profile.traits.Count);
         Assert.Equal(profile.shootsBullets ? 5f : 1f, mutant.behaviorSpeculator.MovementBehaviors.OfType<SimpleCompanionApproach>().Single().DesiredDistance);
 
-        Kill(player, enemy, 5);
+        Kill(gun, new Vector2(30f, 30f), 5);
         Assert.Single(Mutants());
-        Kill(player, enemy, 1);
+        Kill(gun, new Vector2(30f, 30f), 1);
         Assert.Equal(2, Mutants().Length);
     }
 
@@ -59,15 +74,16 @@ public class WombulletsMedMateTests
         PlayerController player = World.NewRun();
         Wombullets wombullets = World.Give<Wombullets>(player, "sgm:wombullets");
         World.Give<PassiveItem>(player, "turtle_problem");
-        AIActor enemy = World.Enemy(new Vector2(30f, 30f));
+        Gun gun = Armed(player, out AIActor bystander);
 
-        Kill(player, enemy, 4);
+        Kill(gun, new Vector2(30f, 30f), 4);
         Assert.Single(Mutants());
-        player.OnRoomClearEvent(player);
+        bystander.healthHaver.ApplyDamage(100f, Vector2.zero, "test", CoreDamageTypes.None, DamageCategory.Normal);
         Host.Step(Frame);
         Assert.Empty(Mutants());
 
-        Kill(player, enemy, 4);
+        World.Enemy(new Vector2(60f, 60f), 100f);
+        Kill(gun, new Vector2(30f, 30f), 4);
         player.DropPassiveItem(wombullets);
         Host.Step(Frame);
         Assert.Empty(Mutants());
@@ -80,10 +96,10 @@ public class WombulletsMedMateTests
     {
         PlayerController player = World.NewRun();
         World.Give<MedMate>(player, "sgm:medmate");
-        AIActor enemy = World.Enemy(new Vector2(30f, 30f));
+        Gun gun = Armed(player, out AIActor enemy);
 
-        player.OnAnyEnemyReceivedDamage(2f, false, enemy.healthHaver);
-        player.OnAnyEnemyReceivedDamage(2f, false, enemy.healthHaver);
+        gun.Fire().HitEnemy(enemy.specRigidbody);
+        gun.Fire().HitEnemy(enemy.specRigidbody);
 
         SimpleHealthBarController bar = UnityEngine.Object.FindObjectsOfType<SimpleHealthBarController>().Single();
         Assert.Equal((enemy.specRigidbody, enemy.healthHaver), (bar.target, bar.healthHaver));
@@ -98,7 +114,7 @@ public class WombulletsMedMateTests
     {
         PlayerController player = World.NewRun();
         MedMate medMate = World.Give<MedMate>(player, "sgm:medmate");
-        AIActor enemy = World.Enemy(new Vector2(30f, 30f));
+        Gun gun = Armed(player, out AIActor enemy);
         enemy.healthHaver.IsBoss = boss;
         enemy.healthHaver.HasHealthBar = hasBar;
         if (dropped)
@@ -106,7 +122,7 @@ public class WombulletsMedMateTests
             player.DropPassiveItem(medMate);
         }
 
-        player.OnAnyEnemyReceivedDamage?.Invoke(2f, false, enemy.healthHaver);
+        gun.Fire().HitEnemy(enemy.specRigidbody);
 
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<SimpleHealthBarController>());
         Assert.False(enemy.healthHaver.HasRatchetHealthBar);

@@ -1,6 +1,7 @@
 // Stand-in for the game's actors (Assembly-CSharp): players, enemies, companions, health, bodies,
 // animators, behaviour speculators and the enemy database. There is no AI or physics: a body moves by
-// its velocity, and the host raises what the game would (damage dealt, new floors, room clears).
+// its velocity. Damage to enemies, kills and room clears raise the players' events as the game does;
+// the host raises what comes from outside the model (new floors, gun changes).
 using System;
 using System.Collections.Generic;
 using Alexandria.Misc;
@@ -175,7 +176,9 @@ public class HealthHaver : BraveBehaviour
     }
 
     /// <summary>
-    /// Lowers health; at zero the actor dies and every death listener hears of it.
+    /// Lowers health; at zero the actor dies and every death listener hears of it. Damage to an
+    /// enemy (not a companion) is told to every player; a killed enemy leaves the world at the end
+    /// of the frame, and when it was its room's last, the players in that room hear the room clear.
     /// </summary>
     public void ApplyDamage(float damage, Vector2 direction, string sourceName, CoreDamageTypes damageTypes, DamageCategory damageCategory, bool ignoreInvulnerabilityFrames = false, PixelCollider hitPixelCollider = null, bool ignoreDamageCaps = false)
     {
@@ -184,10 +187,33 @@ public class HealthHaver : BraveBehaviour
             return;
         }
         currentHealth = Math.Max(0f, currentHealth - damage);
-        if (currentHealth <= 0f)
+        IsDead = currentHealth <= 0f;
+        bool enemy = aiActor && !aiActor.CompanionOwner && GameManager.Instance;
+        if (enemy)
         {
-            IsDead = true;
+            foreach (PlayerController player in GameManager.Instance.AllPlayers)
+            {
+                player.OnAnyEnemyReceivedDamage?.Invoke(damage, IsDead, this);
+            }
+        }
+        if (IsDead)
+        {
             CustomActions.OnAnyHealthHaverDie?.Invoke(this);
+        }
+        if (IsDead && enemy)
+        {
+            Destroy(gameObject);
+            RoomHandler room = transform.position.GetAbsoluteRoom();
+            if (room != null && room.GetActiveEnemies(RoomHandler.ActiveEnemyType.All).Count == 0)
+            {
+                foreach (PlayerController player in GameManager.Instance.AllPlayers)
+                {
+                    if (player.CurrentRoom == room)
+                    {
+                        player.OnRoomClearEvent?.Invoke(player);
+                    }
+                }
+            }
         }
     }
 }

@@ -230,9 +230,17 @@ public class OrbitProjectileMotionModule : ProjectileMotionModule
     public SpeculativeRigidbody alternateOrbitTarget;
     private float m_angle;
 
+    /// <summary>
+    /// Circles the alternate target; once that target has died or gone, the projectile dies in air.
+    /// </summary>
     public override void Move(Projectile projectile, float deltaTime)
     {
-        if (!usesAlternateOrbitTarget || !alternateOrbitTarget || MaxRadius <= 0f)
+        if (usesAlternateOrbitTarget && (!alternateOrbitTarget || alternateOrbitTarget.healthHaver && alternateOrbitTarget.healthHaver.IsDead))
+        {
+            projectile.DieInAir();
+            return;
+        }
+        if (!usesAlternateOrbitTarget || MaxRadius <= 0f)
         {
             base.Move(projectile, deltaTime);
             return;
