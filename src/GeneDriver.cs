@@ -224,7 +224,9 @@ namespace ScienceGunMad
                 {
                     text.Add(trait.ToString());
                 }
-                StartCoroutine(doTimedText(text, LastOwner.CenterPosition, Color.green));
+                // Runs on the player, so the names keep rising after SpendDriver below removes
+                // the driver.
+                user.StartCoroutine(doTimedText(text, LastOwner.CenterPosition, Color.green));
 
                 // The GeneticCode prefab is cloned so each companion carries its own profile and
                 // colour. Writing them onto the shared database prefab would change every later
@@ -537,8 +539,8 @@ namespace ScienceGunMad
                 // 1.5.
                 if (cds.Count == 0) cds.Add(1);
                 if (attackCds.Count == 0) attackCds.Add(0.5f);
-                float realCD = cds.Count < 2 ? cds.ToArray().Average() : cds[0];
-                float realAttackCD = attackCds.Count < 2 ? attackCds.ToArray().Average() : attackCds[0];
+                float realCD = cds.Count >= 2 ? cds.ToArray().Average() : cds[0];
+                float realAttackCD = attackCds.Count >= 2 ? attackCds.ToArray().Average() : attackCds[0];
                 // The fire rate is a total delay built from the cooldown plus the attack cooldown.
                 // For example, Cooldown 2 and AttackCooldown 0.5 give 2.5.
                 profile.fireRate = realCD + realAttackCD;

@@ -188,7 +188,7 @@ namespace ScienceGunMad
                                     if(Vector2.Distance(this.sprite.WorldCenter , closestPoint) < 1f)
                                     {
                                         // SmackIntoEnemy adds the enemy to hitEnemies first, so an
-                                        // enemy already in the list is not smacked again.
+                                        // enemy already in the list is not smacked again until Unpunt empties it.
                                         if(!hitEnemies.Contains(aiactor)){
                                             SmackIntoEnemy(aiactor);
                                         }
@@ -246,15 +246,15 @@ namespace ScienceGunMad
             //put any traps on
             if (HasTrait(GeneDriver.TraitType.FIRE_INFLICT))
             {
-                target.gameActor.ApplyEffect(hotLeadEffect, 1f, null);
+                enemy.gameActor.ApplyEffect(hotLeadEffect, 1f, null);
             }
             if (HasTrait(GeneDriver.TraitType.POISON_INFLICT))
             {
-                target.gameActor.ApplyEffect(irradiatedLeadEffect, 1f, null);
+                enemy.gameActor.ApplyEffect(irradiatedLeadEffect, 1f, null);
             }
             if (HasTrait(GeneDriver.TraitType.FREEZE_INFLICT))
             {
-                target.gameActor.ApplyEffect(frostBulletsEffect, 1f, null);
+                enemy.gameActor.ApplyEffect(frostBulletsEffect, 1f, null);
             }
             if (enemy.knockbackDoer)
             {
@@ -325,6 +325,7 @@ namespace ScienceGunMad
                     this.aiActor.knockbackDoer.ApplyKnockback(directionTo, 20f, false);
                 }
                 if (this.aiActor.behaviorSpeculator) this.aiActor.behaviorSpeculator.Stun(1f);
+                currentPuntAngle = directionTo.ToAngle();
                 // Invoked by name, so renaming Unpunt silently stops punts from ending.
                 Invoke("Unpunt", 0.5f);
                 yield return new WaitForSeconds(0.33f);
@@ -775,6 +776,8 @@ namespace ScienceGunMad
         }
         private void Unpunt(){
             isPunting = false;
+            // Each punt smacks an enemy once.
+            hitEnemies.Clear();
         }
         //stat math time
         private float DamagePerAttack

@@ -39,13 +39,14 @@ public class GeneDriverTests
         first.healthHaver.maximumHealth = 30f;
         first.BaseMovementSpeed = 3f;
         first.SetIsFlying(true, "test", false, false);
-        first.behaviorSpeculator.AttackBehaviors.Add(new ShootGunBehavior { Cooldown = 2f, AttackCooldown = 0.5f });
+        first.behaviorSpeculator.AttackBehaviors.Add(new ShootGunBehavior { Cooldown = 1f, AttackCooldown = 0.5f });
+        first.behaviorSpeculator.AttackBehaviors.Add(new ShootBehavior { Cooldown = 3f, AttackCooldown = 1.5f });
 
         Assert.True(driver.Use(player));
 
         GeneDriver.GeneticProfile sample = driver.CurrentStoredGeneticProfiles.Single();
         Assert.Equal(new[] { TraitType.TRIPLE_SHOT, TraitType.LEAD }, sample.traits);
-        Assert.Equal((30f, true, 3f, true, 2.5f), (sample.maxHP, sample.flying, sample.speed, sample.shootsBullets, sample.fireRate));
+        Assert.Equal((30f, true, 3f, true, 3f), (sample.maxHP, sample.flying, sample.speed, sample.shootsBullets, sample.fireRate));
         Assert.Equal("1", driver.GetLabel());
         Host.Step(Frame);
         Assert.False(first);
@@ -137,10 +138,15 @@ public class GeneDriverTests
         {
             Extract(player, driver);
         }
+        driver.CurrentStoredGeneticProfiles.ForEach(profile => profile.traits.AddRange(new[] { TraitType.FLAK, TraitType.BOUNCY }));
 
         Assert.True(driver.Use(player));
         Host.Step(Frame);
+        List<string> names = RisingText();
+        Host.Run(1.2f);
+        names.AddRange(RisingText());
 
+        Assert.Equal(new[] { "BOUNCY", "FLAK" }, names.OrderBy(name => name));
         Assert.False(driver);
         SpentDriver spent = player.activeItems.OfType<SpentDriver>().Single();
         Assert.NotEmpty(World.SpritesNamed("Implosion Ring(Clone)"));

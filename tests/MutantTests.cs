@@ -206,16 +206,18 @@ public class MutantTests
     }
 
     [Fact]
-    public void SelfShuntingPuntsAtTheTargetSmacksEachTouchedEnemyOnceAndFiresExhaustBackwards()
+    public void SelfShuntingPuntsAtTheTargetSmacksEachTouchedEnemyOncePerPuntAndFiresExhaustBackwards()
     {
         PlayerController player = World.NewRun();
-        MutantController mutant = Companion(player, false, new Vector2(25f, 20f), out AIActor target, TraitType.SELF_SHUNT, TraitType.BULLET_EXHAUST_SHUNT);
+        MutantController mutant = Companion(player, false, new Vector2(20f, 25f), out AIActor target, TraitType.SELF_SHUNT, TraitType.BULLET_EXHAUST_SHUNT, TraitType.FIRE_INFLICT);
         AIActor bystander = World.Enemy(new Vector2(20.5f, 20f), 100f);
 
         Host.Run(2.1f);
-        Assert.Equal(new Vector2(20f, 0f), mutant.knockbackDoer.LastKnockback);
+        Assert.Equal(new Vector2(0f, 20f), mutant.knockbackDoer.LastKnockback);
         Assert.True(mutant.behaviorSpeculator.IsStunned);
         Assert.Equal(90f, bystander.healthHaver.currentHealth);
+        Assert.Contains(MutantController.hotLeadEffect, bystander.m_activeEffects);
+        Assert.Empty(target.m_activeEffects);
         Host.Run(0.3f);
         Assert.Equal(90f, bystander.healthHaver.currentHealth);
 
@@ -226,12 +228,15 @@ public class MutantTests
         Assert.Equal(100f, target.healthHaver.currentHealth);
         List<Projectile> exhaust = World.ProjectilesOwnedBy(player);
         Assert.True(exhaust.Count >= 4 && exhaust.Count % 2 == 0);
-        Assert.Equal(exhaust.Count / 2, exhaust.Count(shot => Angle(shot) > 180f));
+        Assert.Equal(exhaust.Count / 2, exhaust.Count(shot => Angle(shot) > 270f));
         Assert.All(exhaust, shot =>
         {
-            Assert.InRange(Math.Abs(Angle(shot) - 180f), 37.5f, 52.5f);
+            Assert.InRange(Math.Abs(Angle(shot) - 270f), 37.5f, 52.5f);
             Assert.False(shot.GetComponent<MotionChange>().SporeDrift);
         });
+
+        Host.Run(0.5f);
+        Assert.Equal((80f, 90f), (bystander.healthHaver.currentHealth, latecomer.healthHaver.currentHealth));
     }
 
     [Fact]
