@@ -14,7 +14,8 @@ namespace ScienceGunMad
 
         /// <summary>
         /// The result is a template: it stays inactive, and each spawned copy plays the "start" clip, which
-        /// loops when loops is set and otherwise uses wrapMode.
+        /// loops when loops is set and otherwise uses wrapMode; a copy that does not loop removes itself
+        /// when the clip completes.
         /// </summary>
         public static GameObject CreateVFX(string name, List<string> spritePaths, int fps, IntVector2 dims, tk2dBaseSprite.Anchor anchorType, bool usesZHeight = false, float zHeightOffset = 0, float emissivePower = -1, Color? emissiveColour = null, tk2dSpriteAnimationClip.WrapMode wrapMode = tk2dSpriteAnimationClip.WrapMode.Once, bool loops = false)
         {
@@ -40,6 +41,12 @@ namespace ScienceGunMad
                 wrapMode = loops ? tk2dSpriteAnimationClip.WrapMode.Loop : wrapMode
             };
             animator.clips.Add(animator.DefaultClip);
+            animator.playAutomatically = true;
+            if (!loops)
+            {
+                // A one-shot copy goes once its frames have played.
+                vfx.AddComponent<SpriteAnimatorKiller>();
+            }
             FakePrefab.MarkAsFakePrefab(vfx);
             return vfx;
         }

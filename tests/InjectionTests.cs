@@ -49,6 +49,8 @@ public class InjectionTests
         Assert.Null(enemy.GetComponent<InjectedComponent>());
         Assert.False(HasStickyVfx(enemy));
         Assert.NotEmpty(World.SpritesNamed("Lil Goopy(Clone)"));
+        Host.Run(0.4f);
+        Assert.Empty(World.SpritesNamed("Lil Goopy(Clone)"));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the 2D Toolkit sprite classes the game uses. No image is read or drawn: a sprite records
-// its sprite by name in a collection, and an animator records its clips and their frames by name.
+// its sprite by name in a collection, and an animator records its clips and their frames by name and
+// times the clip it plays.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -117,10 +118,42 @@ public class tk2dSpriteAnimator : BraveBehaviour
 {
     public List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>();
     public tk2dSpriteAnimationClip DefaultClip;
+    public bool playAutomatically;
+    public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> AnimationCompleted;
+    private float m_clipTime;
+
+    /// <summary>
+    /// Plays the default clip when set to play automatically: a clip that wraps once completes when its
+    /// frames have played (frame count over fps, in seconds). Looping and 0 fps clips never complete.
+    /// </summary>
+    private void Update()
+    {
+        if (!playAutomatically || DefaultClip == null || DefaultClip.wrapMode != tk2dSpriteAnimationClip.WrapMode.Once || DefaultClip.fps <= 0f || m_clipTime < 0f)
+        {
+            return;
+        }
+        m_clipTime += BraveTime.DeltaTime;
+        if (m_clipTime >= DefaultClip.frames.Length / DefaultClip.fps - 1e-4f)
+        {
+            m_clipTime = -1f;
+            AnimationCompleted?.Invoke(this, DefaultClip);
+        }
+    }
 
     public tk2dSpriteAnimationClip GetClipByName(string clipName)
     {
         return clips.Find(clip => clip.name == clipName);
+    }
+}
+
+/// <summary>
+/// Removes its object once its animator completes a clip.
+/// </summary>
+public class SpriteAnimatorKiller : BraveBehaviour
+{
+    private void Start()
+    {
+        GetComponent<tk2dSpriteAnimator>().AnimationCompleted += (animator, clip) => Destroy(gameObject);
     }
 }
 
