@@ -188,25 +188,24 @@ public class HealthHaver : BraveBehaviour
         }
         currentHealth = Math.Max(0f, currentHealth - damage);
         IsDead = currentHealth <= 0f;
-        bool enemy = aiActor && !aiActor.CompanionOwner && GameManager.Instance;
+        bool enemy = aiActor && !aiActor.CompanionOwner;
+        PlayerController[] players = enemy && GameManager.Instance ? GameManager.Instance.AllPlayers : new PlayerController[0];
+        foreach (PlayerController player in players)
+        {
+            player.OnAnyEnemyReceivedDamage?.Invoke(damage, IsDead, this);
+        }
+        if (!IsDead)
+        {
+            return;
+        }
+        CustomActions.OnAnyHealthHaverDie?.Invoke(this);
         if (enemy)
-        {
-            foreach (PlayerController player in GameManager.Instance.AllPlayers)
-            {
-                player.OnAnyEnemyReceivedDamage?.Invoke(damage, IsDead, this);
-            }
-        }
-        if (IsDead)
-        {
-            CustomActions.OnAnyHealthHaverDie?.Invoke(this);
-        }
-        if (IsDead && enemy)
         {
             Destroy(gameObject);
             RoomHandler room = transform.position.GetAbsoluteRoom();
             if (room != null && room.GetActiveEnemies(RoomHandler.ActiveEnemyType.All).Count == 0)
             {
-                foreach (PlayerController player in GameManager.Instance.AllPlayers)
+                foreach (PlayerController player in players)
                 {
                     if (player.CurrentRoom == room)
                     {
