@@ -399,6 +399,8 @@ namespace ScienceGunMad
                     {
                         RepairBehaviour(attack);
                     }
+                    // Frees a cooldown that ForceHandleAttack may have left held at max.
+                    center.behaviorSpeculator.AttackCooldown = 0f;
                     // The 3-second stun comes after the forced attacks end, before it turns back
                     // to the player.
                     center.behaviorSpeculator.Stun(3f);

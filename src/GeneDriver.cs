@@ -163,7 +163,7 @@ namespace ScienceGunMad
             Color.blue,
             new Color(0.67058825f, 0.08627451f, 0.9411765f),
             Color.cyan,
-            new Color(0.50980395f, 0.9019608f, 8.843137f)
+            new Color(0.50980395f, 0.9019608f, 0.88235295f)
         };
 
         private AIActor lastnearestenemy;

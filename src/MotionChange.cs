@@ -76,7 +76,7 @@ namespace ScienceGunMad {
                         // The integer range excludes 6, so the shot drifts 3 to 5 times, one
                         // second apart.
                         int timesToFloat = UnityEngine.Random.Range(3, 6);
-                        for (int i = 0; i < timesToFloat; i++) {
+                        for (int i = 0; i < timesToFloat && m_projectile; i++) {
                             m_projectile.SendInRandomDirection();
                             yield return new WaitForSeconds(1f);
 
@@ -95,9 +95,11 @@ namespace ScienceGunMad {
             } else {
                 yield return new WaitForSeconds(1f);
                 // Without SporeDrift, restores the speed read in Start after one second, which
-                // includes no drift scaling.
-                m_projectile.baseData.speed = speed;
-                m_projectile.UpdateSpeed();
+                // includes no drift scaling. The projectile may have been destroyed during the wait.
+                if (m_projectile) {
+                    m_projectile.baseData.speed = speed;
+                    m_projectile.UpdateSpeed();
+                }
             }
         }
     }

@@ -54,7 +54,7 @@ namespace ScienceGunMad
             // Fires along the current gun's angle, or at 0 degrees when no gun is held.
             GameObject gameObject = SpawnManager.SpawnProjectile(tetherPrefab.gameObject, user.sprite.WorldCenter, Quaternion.Euler(0f, 0f, (user.CurrentGun == null) ? 0f : user.CurrentGun.CurrentAngle), true);
             Projectile component = gameObject.GetComponent<Projectile>();
-            AkSoundEngine.PostEvent("Play_WPN_zapper_shot_01 ", user.gameObject);
+            AkSoundEngine.PostEvent("Play_WPN_zapper_shot_01", user.gameObject);
             if (component != null)
             {
                 component.Owner = user;

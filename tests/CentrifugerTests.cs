@@ -158,6 +158,11 @@ public class CentrifugerTests
 
         if (orbiterDestroyed)
         {
+            // A continuous attack has just finished, so the cooldown is held at its maximum.
+            enemy.behaviorSpeculator.ActiveContinuousAttackBehavior = shoot;
+            Host.Step(Frame);
+            enemy.behaviorSpeculator.ActiveContinuousAttackBehavior = null;
+            Host.Step(Frame);
             orbiter.GetComponent<Projectile>().DieInAir();
         }
         else
@@ -170,7 +175,7 @@ public class CentrifugerTests
         Assert.DoesNotContain(CentrifugerBullets.orbiters, live => live.center == enemy.specRigidbody);
         if (orbiterDestroyed)
         {
-            Assert.Equal((2f, true), (shoot.Cooldown, enemy.CanTargetPlayers));
+            Assert.Equal((2f, true, 0f), (shoot.Cooldown, enemy.CanTargetPlayers, enemy.behaviorSpeculator.AttackCooldown));
             Assert.True(enemy.behaviorSpeculator.IsStunned);
         }
     }
