@@ -28,7 +28,7 @@ namespace ScienceGunMad
             ItemBuilder.SetupItem(behav, shortdesc, longdesc, "sgm");
 
             behav.CanBeDropped = false;
-            behav.quality = ItemQuality.COMMON-100;
+            behav.quality = ItemQuality.EXCLUDED;
             AlexandriaTags.SetTag(behav, "companion");
 
             ID = behav.PickupObjectId;

@@ -26,7 +26,7 @@ namespace ScienceGunMad
             // Holding this grants one extra active item slot.
             ItemBuilder.AddPassiveStatModifier(item, PlayerStats.StatType.AdditionalItemCapacity, 1f, StatModifier.ModifyMethod.ADDITIVE);
             item.consumable = false;
-            item.quality = (PickupObject.ItemQuality)(-100);
+            item.quality = PickupObject.ItemQuality.EXCLUDED;
 
             // Keeps the last effect found across the nested pools of the "mergo" VFX.
             var airAnimator = EnemyDatabase.GetOrLoadByGuid("6c43fddfd401456c916089fdd1c99b1c").aiAnimator;
