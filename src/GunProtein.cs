@@ -57,29 +57,29 @@ namespace ScienceGunMad
 
             // The first split projectile (galpha sprites). It becomes proj1 and is index 0 in
             // Split.
-            Projectile mod = PickupObjectDatabase.GetById(56).GetComponent<Gun>().DefaultModule.projectiles[0].InstantiateAndFakeprefab();
-            mod.baseData.damage = 10f;
-            VFXToolbox.AnimateProjectile(mod, new List<string> { "gprotein_galpha_001", "gprotein_galpha_002", "gprotein_galpha_003", "gprotein_galpha_004" }, 12, tk2dSpriteAnimationClip.WrapMode.Loop, VFXToolbox.ConstructListOfSameValues(new IntVector2(7, 7), 4),
-                VFXToolbox.ConstructListOfSameValues(false, 4), VFXToolbox.ConstructListOfSameValues(tk2dBaseSprite.Anchor.MiddleCenter, 4), VFXToolbox.ConstructListOfSameValues(true, 4), VFXToolbox.ConstructListOfSameValues(false, 4),
-                VFXToolbox.ConstructListOfSameValues<Vector3?>(null, 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(new IntVector2(7, 7), 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(null, 4), VFXToolbox.ConstructListOfSameValues<Projectile>(null, 4), 0);
-            mod.hitEffects.overrideMidairDeathVFX = (PickupObjectDatabase.GetById(199) as Gun).DefaultModule.finalProjectile.hitEffects.enemy.effects[0].effects[0].effect;
-            mod.hitEffects.alwaysUseMidair = true;
-
-            // Despite the variable name, this uses the gbeta sprites. It becomes proj2 and is
-            // index 1 in Split.
             Projectile alpha = PickupObjectDatabase.GetById(56).GetComponent<Gun>().DefaultModule.projectiles[0].InstantiateAndFakeprefab();
-            alpha.baseData.damage = 5f;
-            VFXToolbox.AnimateProjectile(alpha, new List<string> { "gprotein_gbeta_001", "gprotein_gbeta_002", "gprotein_gbeta_003", "gprotein_gbeta_004" }, 12, tk2dSpriteAnimationClip.WrapMode.Loop, VFXToolbox.ConstructListOfSameValues(new IntVector2(7, 7), 4),
+            alpha.baseData.damage = 10f;
+            VFXToolbox.AnimateProjectile(alpha, new List<string> { "gprotein_galpha_001", "gprotein_galpha_002", "gprotein_galpha_003", "gprotein_galpha_004" }, 12, tk2dSpriteAnimationClip.WrapMode.Loop, VFXToolbox.ConstructListOfSameValues(new IntVector2(7, 7), 4),
                 VFXToolbox.ConstructListOfSameValues(false, 4), VFXToolbox.ConstructListOfSameValues(tk2dBaseSprite.Anchor.MiddleCenter, 4), VFXToolbox.ConstructListOfSameValues(true, 4), VFXToolbox.ConstructListOfSameValues(false, 4),
                 VFXToolbox.ConstructListOfSameValues<Vector3?>(null, 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(new IntVector2(7, 7), 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(null, 4), VFXToolbox.ConstructListOfSameValues<Projectile>(null, 4), 0);
-            alpha.hitEffects.overrideMidairDeathVFX = (PickupObjectDatabase.GetById(504) as Gun).DefaultModule.projectiles[0].hitEffects.enemy.effects[0].effects[0].effect;
+            alpha.hitEffects.overrideMidairDeathVFX = (PickupObjectDatabase.GetById(199) as Gun).DefaultModule.finalProjectile.hitEffects.enemy.effects[0].effects[0].effect;
             alpha.hitEffects.alwaysUseMidair = true;
+
+            // The second split projectile (gbeta sprites). It becomes proj2 and is index 1 in
+            // Split.
+            Projectile beta = PickupObjectDatabase.GetById(56).GetComponent<Gun>().DefaultModule.projectiles[0].InstantiateAndFakeprefab();
+            beta.baseData.damage = 5f;
+            VFXToolbox.AnimateProjectile(beta, new List<string> { "gprotein_gbeta_001", "gprotein_gbeta_002", "gprotein_gbeta_003", "gprotein_gbeta_004" }, 12, tk2dSpriteAnimationClip.WrapMode.Loop, VFXToolbox.ConstructListOfSameValues(new IntVector2(7, 7), 4),
+                VFXToolbox.ConstructListOfSameValues(false, 4), VFXToolbox.ConstructListOfSameValues(tk2dBaseSprite.Anchor.MiddleCenter, 4), VFXToolbox.ConstructListOfSameValues(true, 4), VFXToolbox.ConstructListOfSameValues(false, 4),
+                VFXToolbox.ConstructListOfSameValues<Vector3?>(null, 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(new IntVector2(7, 7), 4), VFXToolbox.ConstructListOfSameValues<IntVector2?>(null, 4), VFXToolbox.ConstructListOfSameValues<Projectile>(null, 4), 0);
+            beta.hitEffects.overrideMidairDeathVFX = (PickupObjectDatabase.GetById(504) as Gun).DefaultModule.projectiles[0].hitEffects.enemy.effects[0].effects[0].effect;
+            beta.hitEffects.alwaysUseMidair = true;
 
             // The split component lives on the prefab, so every fired copy carries its own
             // instance with these two templates.
             GunProteinSplit split = projectile.gameObject.AddComponent<GunProteinSplit>();
-            split.proj1 = mod;
-            split.proj2 = alpha;
+            split.proj1 = alpha;
+            split.proj2 = beta;
 
             gun.DefaultModule.ammoType = GameUIAmmoType.AmmoType.CUSTOM;
             gun.DefaultModule.customAmmoType = CustomClipAmmoTypeToolbox.AddCustomAmmoType("GunProtein Bullets",
