@@ -125,11 +125,11 @@ namespace ScienceGunMad
                 // Bosses are exempt.
                 if (body.healthHaver && body.healthHaver.IsBoss) { return; }
                 
-                var gob = orbiters.Find(x => x.center == body);
-                if (gob != null) 
+                var existingOrbiter = orbiters.Find(x => x.center == body);
+                if (existingOrbiter != null) 
                 {
                     // A repeat proc on an enemy already in orbit only resets the 10-second timer.
-                    gob.timeElapsed = 0;
+                    existingOrbiter.timeElapsed = 0;
                     return;
                 }
                 else
@@ -331,18 +331,18 @@ namespace ScienceGunMad
             {
                 if (statdictionary.ContainsKey(behav))
                 {
-                    var ShootAttack = behav as BasicAttackBehavior;
-                    ShootAttack.Cooldown = statdictionary[behav].Cooldown;
-                    ShootAttack.RequiresLineOfSight = statdictionary[behav].RequiresLineOfSight;
-                    ShootAttack.MinRange = statdictionary[behav].MinRange;
-                    ShootAttack.Range = statdictionary[behav].Range;
+                    var BasicAttack = behav as BasicAttackBehavior;
+                    BasicAttack.Cooldown = statdictionary[behav].Cooldown;
+                    BasicAttack.RequiresLineOfSight = statdictionary[behav].RequiresLineOfSight;
+                    BasicAttack.MinRange = statdictionary[behav].MinRange;
+                    BasicAttack.Range = statdictionary[behav].Range;
                     
-                    if (ShootAttack is ShootGunBehavior)
+                    if (BasicAttack is ShootGunBehavior)
                     {
-                        var BasicGunAttack = ShootAttack as ShootGunBehavior;
-                        BasicGunAttack.LineOfSight = statdictionary[behav].LineOfSightShootGun;
-                        BasicGunAttack.EmptiesClip = statdictionary[behav].EmptiesClip;
-                        BasicGunAttack.RespectReload = statdictionary[behav].RespectReload;
+                        var ShootAttack = BasicAttack as ShootGunBehavior;
+                        ShootAttack.LineOfSight = statdictionary[behav].LineOfSightShootGun;
+                        ShootAttack.EmptiesClip = statdictionary[behav].EmptiesClip;
+                        ShootAttack.RespectReload = statdictionary[behav].RespectReload;
                     }
                 }
             }
