@@ -240,13 +240,13 @@ namespace ScienceGunMad
                 else
                     geneticCode.chosenMutantGuid = BraveUtility.RandomElement(InitialiseMutants.walkingMutantGUIDS);
                 PassiveItem passiveItem = geneticCode.GetComponent<PassiveItem>();
-                EncounterTrackable component = passiveItem.GetComponent<EncounterTrackable>();
-                if (component != null)
+                EncounterTrackable encounterTrackable = passiveItem.GetComponent<EncounterTrackable>();
+                if (encounterTrackable != null)
                 {
                     // Turning off the encounter notification and the pickup VFX keeps the
                     // companion from appearing as an ordinary item pickup. The trait names shown
                     // above are the only feedback the player gets.
-                    component.DoNotificationOnEncounter = false;
+                    encounterTrackable.DoNotificationOnEncounter = false;
                 }
                 passiveItem.suppressPickupVFX = true;
                 passiveItem.Pickup(LastOwner);
@@ -421,15 +421,15 @@ namespace ScienceGunMad
             // sprite, so nothing later can read from the target's health or behaviours.
             target.EraseFromExistenceWithRewards(false);
 
-            Transform transform = CreateEmptySprite(target);
-            tk2dSprite componentInChildren = transform.GetComponentInChildren<tk2dSprite>();
-            GameObject gameObject = UnityEngine.Object.Instantiate(origEvap.ParticleSystemToSpawn, componentInChildren.WorldCenter.ToVector3ZisY(0f), Quaternion.identity);
-            ParticleSystem part = gameObject.GetComponent<ParticleSystem>();
-            gameObject.transform.parent = transform;
-            if (componentInChildren)
+            Transform imageParent = CreateEmptySprite(target);
+            tk2dSprite spriteCopy = imageParent.GetComponentInChildren<tk2dSprite>();
+            GameObject particleObject = UnityEngine.Object.Instantiate(origEvap.ParticleSystemToSpawn, spriteCopy.WorldCenter.ToVector3ZisY(0f), Quaternion.identity);
+            ParticleSystem part = particleObject.GetComponent<ParticleSystem>();
+            particleObject.transform.parent = imageParent;
+            if (spriteCopy)
             {
-                gameObject.transform.position = componentInChildren.WorldCenter;
-                Bounds bounds = componentInChildren.GetBounds();
+                particleObject.transform.position = spriteCopy.WorldCenter;
+                Bounds bounds = spriteCopy.GetBounds();
                 ParticleSystem.ShapeModule shape = part.shape;
                 // The particle emitter is resized to match the copied sprite's bounds, so the
                 // particles cover the whole body. The thin z-depth keeps the emission flat.
@@ -439,14 +439,14 @@ namespace ScienceGunMad
             float duration = 2.5f;
             // These keyword swaps enable tint and emission on the override material, so the
             // per-frame _EmissivePower and _BurnAmount values take visible effect.
-            componentInChildren.renderer.material.DisableKeyword("TINTING_OFF");
-            componentInChildren.renderer.material.EnableKeyword("TINTING_ON");
-            componentInChildren.renderer.material.DisableKeyword("EMISSIVE_OFF");
-            componentInChildren.renderer.material.EnableKeyword("EMISSIVE_ON");
-            componentInChildren.renderer.material.DisableKeyword("BRIGHTNESS_CLAMP_ON");
-            componentInChildren.renderer.material.EnableKeyword("BRIGHTNESS_CLAMP_OFF");
-            componentInChildren.renderer.material.SetFloat("_EmissiveThresholdSensitivity", 5);
-            componentInChildren.renderer.material.SetFloat("_EmissiveColorPower", 1);
+            spriteCopy.renderer.material.DisableKeyword("TINTING_OFF");
+            spriteCopy.renderer.material.EnableKeyword("TINTING_ON");
+            spriteCopy.renderer.material.DisableKeyword("EMISSIVE_OFF");
+            spriteCopy.renderer.material.EnableKeyword("EMISSIVE_ON");
+            spriteCopy.renderer.material.DisableKeyword("BRIGHTNESS_CLAMP_ON");
+            spriteCopy.renderer.material.EnableKeyword("BRIGHTNESS_CLAMP_OFF");
+            spriteCopy.renderer.material.SetFloat("_EmissiveThresholdSensitivity", 5);
+            spriteCopy.renderer.material.SetFloat("_EmissiveColorPower", 1);
             int emId = Shader.PropertyToID("_EmissivePower");
             // Over 2.5 seconds, t goes from 0 to 1. Emission rises from 1 to 10 and the burn goes
             // from none to full. At 1.25 s, for example, the emissive power is 5.5 and the burn
@@ -455,14 +455,14 @@ namespace ScienceGunMad
             {
                 elapsed += BraveTime.DeltaTime;
                 float t = elapsed / duration;
-                componentInChildren.renderer.material.SetFloat(emId, Mathf.Lerp(1, 10, t));
-                componentInChildren.renderer.material.SetFloat("_BurnAmount", t);
+                spriteCopy.renderer.material.SetFloat(emId, Mathf.Lerp(1, 10, t));
+                spriteCopy.renderer.material.SetFloat("_BurnAmount", t);
                 // A zero direction normalises to zero, so the Vector2.zero passed in from DoEffect
                 // keeps the copy still.
-                transform.position += motionDirection.ToVector3ZisY().normalized * BraveTime.DeltaTime;
+                imageParent.position += motionDirection.ToVector3ZisY().normalized * BraveTime.DeltaTime;
                 yield return null;
             }
-            UnityEngine.Object.Destroy(transform.gameObject);
+            UnityEngine.Object.Destroy(imageParent.gameObject);
             yield break;
         }
         /// <summary>
@@ -478,15 +478,15 @@ namespace ScienceGunMad
             container.transform.parent = SpawnManager.Instance.VFX;
             sprite.SetSprite(target.sprite.Collection, target.sprite.spriteId);
             sprite.transform.position = target.sprite.transform.position;
-            GameObject gameObject = new GameObject("image parent");
-            gameObject.transform.position = sprite.WorldCenter;
-            sprite.transform.parent = gameObject.transform;
+            GameObject imageParent = new GameObject("image parent");
+            imageParent.transform.position = sprite.WorldCenter;
+            sprite.transform.parent = imageParent.transform;
             sprite.usesOverrideMaterial = true;
             if (target.optionalPalette != null)
             {
                 sprite.renderer.material.SetTexture("_PaletteTex", target.optionalPalette);
             }
-            return gameObject.transform;
+            return imageParent.transform;
         }
         /// <summary>
         /// This returns an empty default profile when the enemy is missing, has no health component

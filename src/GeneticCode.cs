@@ -166,10 +166,10 @@ namespace ScienceGunMad
             CreateCompanion(player);
         }
 
-        private void HandleNewFloor(PlayerController obj)
+        private void HandleNewFloor(PlayerController player)
         {
             DestroyCompanion();
-            CreateCompanion(obj);
+            CreateCompanion(player);
         }
 
         public override void DisableEffect(PlayerController player)

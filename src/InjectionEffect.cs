@@ -82,14 +82,14 @@ namespace ScienceGunMad
             // A sticky marker is attached to the target's sprite so it follows it until the effect
             // fires.
             instantiatedVFX = SpawnManager.SpawnVFX(Module.hippocraticOathSticky, base.transform.position, Quaternion.identity);
-            tk2dSprite component = instantiatedVFX.GetComponent<tk2dSprite>();
-            tk2dSprite component2 = base.GetComponent<tk2dSprite>();
-            if (component != null && component2 != null)
+            tk2dSprite vfxSprite = instantiatedVFX.GetComponent<tk2dSprite>();
+            tk2dSprite targetSprite = base.GetComponent<tk2dSprite>();
+            if (vfxSprite != null && targetSprite != null)
             {
-                component2.AttachRenderer(component);
-                component.HeightOffGround = 0.1f;
-                component.IsPerpendicular = true;
-                component.usesOverrideMaterial = true;
+                targetSprite.AttachRenderer(vfxSprite);
+                vfxSprite.HeightOffGround = 0.1f;
+                vfxSprite.IsPerpendicular = true;
+                vfxSprite.usesOverrideMaterial = true;
             }
             BuffVFXAnimator buffVFXAnimator = instantiatedVFX.GetComponent<BuffVFXAnimator>();
             if (buffVFXAnimator != null)
@@ -120,12 +120,12 @@ namespace ScienceGunMad
             if (m_attachedGun)
                 m_attachedGun.OnReloadPressed -= ExplodeOnReload;
         }
-        private void GunChanged(Gun arg1, Gun arg2, bool newGun)
+        private void GunChanged(Gun previousGun, Gun currentGun, bool newGun)
         {
             Disconnect();
             DoEffect();
         }
-        private void ExplodeOnReload(PlayerController arg1, Gun arg2, bool actual)
+        private void ExplodeOnReload(PlayerController player, Gun gun, bool actual)
         {
             Disconnect();
             DoEffect();

@@ -37,36 +37,35 @@ namespace ScienceGunMad
             // The bar prefab is borrowed from the RatchetScouterItem on pickup 821 rather than
             // built here.
             GameObject VFXHealthBar = PickupObjectDatabase.GetById(821).gameObject.GetComponent<RatchetScouterItem>().VFXHealthBar;
-            int num = Mathf.RoundToInt(damageAmount);
-            Vector3 vector = target.transform.position;
-            float num2 = 1f;
-            SpeculativeRigidbody component = target.GetComponent<SpeculativeRigidbody>();
-            if (component)
+            Vector3 position = target.transform.position;
+            float height = 1f;
+            SpeculativeRigidbody rigidbody = target.GetComponent<SpeculativeRigidbody>();
+            if (rigidbody)
             {
-                vector = component.UnitCenter.ToVector3ZisY(0f);
-                num2 = vector.y - component.UnitBottomCenter.y;
+                position = rigidbody.UnitCenter.ToVector3ZisY(0f);
+                height = position.y - rigidbody.UnitBottomCenter.y;
                 // Enemies that already show a bar, already got one from this hook, or are bosses
                 // are skipped so no second bar stacks on them.
-                if (component.healthHaver && !component.healthHaver.HasHealthBar && !component.healthHaver.HasRatchetHealthBar && !component.healthHaver.IsBoss)
+                if (rigidbody.healthHaver && !rigidbody.healthHaver.HasHealthBar && !rigidbody.healthHaver.HasRatchetHealthBar && !rigidbody.healthHaver.IsBoss)
                 {
                     // The flag is set before spawning so a second hit in the same frame cannot
                     // spawn a duplicate.
-                    component.healthHaver.HasRatchetHealthBar = true;
-                    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(VFXHealthBar);
-                    SimpleHealthBarController component2 = gameObject.GetComponent<SimpleHealthBarController>();
-                    component2.Initialize(component, component.healthHaver);
+                    rigidbody.healthHaver.HasRatchetHealthBar = true;
+                    GameObject healthBarObject = UnityEngine.Object.Instantiate<GameObject>(VFXHealthBar);
+                    SimpleHealthBarController healthBar = healthBarObject.GetComponent<SimpleHealthBarController>();
+                    healthBar.Initialize(rigidbody, rigidbody.healthHaver);
                 }
             }
             else
             {
                 // Without a rigidbody no bar is made; only the position and height are worked out.
-                AIActor component3 = target.GetComponent<AIActor>();
-                if (component3)
+                AIActor actor = target.GetComponent<AIActor>();
+                if (actor)
                 {
-                    vector = component3.CenterPosition.ToVector3ZisY(0f);
-                    if (component3.sprite)
+                    position = actor.CenterPosition.ToVector3ZisY(0f);
+                    if (actor.sprite)
                     {
-                        num2 = vector.y - component3.sprite.WorldBottomCenter.y;
+                        height = position.y - actor.sprite.WorldBottomCenter.y;
                     }
                 }
             }

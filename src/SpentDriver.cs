@@ -52,18 +52,18 @@ namespace ScienceGunMad
             // Uses the first projectile of gun 383's default module as the template.
             Projectile tetherPrefab = (PickupObjectDatabase.GetById(383) as Gun).DefaultModule.projectiles[0];
             // Fires along the current gun's angle, or at 0 degrees when no gun is held.
-            GameObject gameObject = SpawnManager.SpawnProjectile(tetherPrefab.gameObject, user.sprite.WorldCenter, Quaternion.Euler(0f, 0f, (user.CurrentGun == null) ? 0f : user.CurrentGun.CurrentAngle), true);
-            Projectile component = gameObject.GetComponent<Projectile>();
+            GameObject tether = SpawnManager.SpawnProjectile(tetherPrefab.gameObject, user.sprite.WorldCenter, Quaternion.Euler(0f, 0f, (user.CurrentGun == null) ? 0f : user.CurrentGun.CurrentAngle), true);
+            Projectile projectile = tether.GetComponent<Projectile>();
             AkSoundEngine.PostEvent("Play_WPN_zapper_shot_01", user.gameObject);
-            if (component != null)
+            if (projectile != null)
             {
-                component.Owner = user;
-                component.Shooter = user.specRigidbody;
-                component.baseData.damage = 10f;
+                projectile.Owner = user;
+                projectile.Shooter = user.specRigidbody;
+                projectile.baseData.damage = 10f;
                 // Removed from this spawned copy only, so it neither bounces nor pierces.
-                Destroy(component.GetComponent<BounceProjModifier>());
-                Destroy(component.GetComponent<PierceProjModifier>());
-                component.OnHitEnemy += this.OnHitEnemy;
+                Destroy(projectile.GetComponent<BounceProjModifier>());
+                Destroy(projectile.GetComponent<PierceProjModifier>());
+                projectile.OnHitEnemy += this.OnHitEnemy;
             }
             base.DoEffect(user);
         }

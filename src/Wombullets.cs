@@ -76,9 +76,9 @@ namespace ScienceGunMad
                     // Chosen once and used both to pick the GUID list and for the profile, so the
                     // two always agree.
                     bool flying = UnityEngine.Random.value <= 0.5f;
-                    AIActor guh = EnemyDatabase.GetOrLoadByGuid(flying ? BraveUtility.RandomElement(InitialiseMutants.flyingMutantGUIDS) : BraveUtility.RandomElement(InitialiseMutants.walkingMutantGUIDS));
+                    AIActor mutantPrefab = EnemyDatabase.GetOrLoadByGuid(flying ? BraveUtility.RandomElement(InitialiseMutants.flyingMutantGUIDS) : BraveUtility.RandomElement(InitialiseMutants.walkingMutantGUIDS));
                     Vector3 position = target.transform.position;
-                    GameObject spawn = UnityEngine.Object.Instantiate<GameObject>(guh.gameObject, position, Quaternion.identity);
+                    GameObject spawn = UnityEngine.Object.Instantiate<GameObject>(mutantPrefab.gameObject, position, Quaternion.identity);
                     var controller = spawn.GetOrAddComponent<MutantController>();
                     controller.Initialize(this.Owner);
                     if (controller.specRigidbody)
@@ -105,16 +105,16 @@ namespace ScienceGunMad
                         shootsBullets = UnityEngine.Random.value <= 0.5f,
                         fireRate = UnityEngine.Random.Range(0.25f,4f)
                     };
-                    AIActor component = spawn.GetComponent<AIActor>();
-                    BehaviorSpeculator component2 = spawn.GetComponent<BehaviorSpeculator>();
-                    component.BaseMovementSpeed = speed;
-                    component.MovementSpeed = speed;
+                    AIActor aiActor = spawn.GetComponent<AIActor>();
+                    BehaviorSpeculator behaviorSpeculator = spawn.GetComponent<BehaviorSpeculator>();
+                    aiActor.BaseMovementSpeed = speed;
+                    aiActor.MovementSpeed = speed;
                     // The tint gets alpha 0.5 whatever the picked colour's alpha is.
-                    component.gameActor.RegisterOverrideColor(new Color(colour.r, colour.g, colour.b, 0.5f), "Mutant Colour");
+                    aiActor.gameActor.RegisterOverrideColor(new Color(colour.r, colour.g, colour.b, 0.5f), "Mutant Colour");
                     // Non-shooting mutants close in to 1 unit, since they can only fight up close.
                     if (!controller.profile.shootsBullets)
                     {
-                        (component2.MovementBehaviors.Find(x => x is SimpleCompanionApproach) as SimpleCompanionApproach).DesiredDistance = 1f;
+                        (behaviorSpeculator.MovementBehaviors.Find(x => x is SimpleCompanionApproach) as SimpleCompanionApproach).DesiredDistance = 1f;
                     }
 
                     currentMutants.Add(spawn);
