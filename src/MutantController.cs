@@ -228,7 +228,7 @@ namespace ScienceGunMad
             Vector2 directionTo = MathsAndLogicHelper.CalculateVectorBetween(this.specRigidbody.UnitCenter, target.UnitCenter);
             Vector2 pointOnTarget = this.aiActor.OverrideTarget.ClosestPointOnRigidBody(this.sprite.WorldCenter);
             //Fire off cool stuff
-            GameObject hitWHAM = UnityEngine.Object.Instantiate<GameObject>(hitVFX, pointOnTarget, Quaternion.identity);
+            UnityEngine.Object.Instantiate<GameObject>(hitVFX, pointOnTarget, Quaternion.identity);
             float damage = DamagePerAttack;
             float knockback = Knockback;
             if(this.aiActor.CompanionOwner){
@@ -289,7 +289,7 @@ namespace ScienceGunMad
                 {
                     // The wind-up delay comes after the animation starts, so the hit lines up with
                     // a later animation frame.
-                    yield return new WaitForSeconds(((float)additionalFramesBeforeAttack) / 9f);
+                    yield return new WaitForSeconds(additionalFramesBeforeAttack / 9f);
                 }
                 HandleProjectileVolley(target, directionTo, closestPointOnTarget);
                 // Runs as a separate coroutine, so its effects happen alongside the 0.33 s
@@ -304,7 +304,7 @@ namespace ScienceGunMad
                 this.aiAnimator.PlayUntilFinished("attack", false, null, -1, false);
                 if (additionalFramesBeforeAttack > 0)
                 {
-                    yield return new WaitForSeconds(((float)additionalFramesBeforeAttack) / 9f);
+                    yield return new WaitForSeconds(additionalFramesBeforeAttack / 9f);
                 }
                 HandleMeleeAttack(target, directionTo, closestPointOnTarget);
                 StartCoroutine(AdditionalEffects(target, directionTo, closestPointOnTarget));
@@ -315,7 +315,7 @@ namespace ScienceGunMad
                 this.aiAnimator.PlayUntilFinished("attack", false, null, -1, false);
                 if (additionalFramesBeforeAttack > 0)
                 {
-                    yield return new WaitForSeconds(((float)additionalFramesBeforeAttack) / 9f);
+                    yield return new WaitForSeconds(additionalFramesBeforeAttack / 9f);
                 }
                 // turn on block physics
                 isPunting = true;
@@ -576,19 +576,19 @@ namespace ScienceGunMad
                 }
                 // flak blobulon
                 if (HasTrait(GeneDriver.TraitType.FLAK)){
-                    SpawnProjModifier proper = fired.gameObject.AddComponent<SpawnProjModifier>();
-                    proper.SpawnedProjectilesInheritAppearance = true;
-                    proper.SpawnedProjectileScaleModifier = 0.5f;
-                    proper.SpawnedProjectilesInheritData = true;
-                    proper.spawnProjectilesOnCollision = true;
+                    SpawnProjModifier spawnModifier = fired.gameObject.AddComponent<SpawnProjModifier>();
+                    spawnModifier.SpawnedProjectilesInheritAppearance = true;
+                    spawnModifier.SpawnedProjectileScaleModifier = 0.5f;
+                    spawnModifier.SpawnedProjectilesInheritData = true;
+                    spawnModifier.spawnProjectilesOnCollision = true;
                     // The flak burst of 3 small copies triggers both on hitting something and on
                     // expiring in the air. The start angle is random between 0 and 179.
-                    proper.spawnProjecitlesOnDieInAir = true;
-                    proper.doOverrideObjectCollisionSpawnStyle = true;
-                    proper.startAngle = UnityEngine.Random.Range(0, 180);
-                    proper.numberToSpawnOnCollison = 3;
-                    proper.projectileToSpawnOnCollision = (Gungeon.Game.Items["flak_bullets"]).GetComponent<ComplexProjectileModifier>().CollisionSpawnProjectile;
-                    proper.collisionSpawnStyle = SpawnProjModifier.CollisionSpawnStyle.FLAK_BURST;
+                    spawnModifier.spawnProjecitlesOnDieInAir = true;
+                    spawnModifier.doOverrideObjectCollisionSpawnStyle = true;
+                    spawnModifier.startAngle = UnityEngine.Random.Range(0, 180);
+                    spawnModifier.numberToSpawnOnCollison = 3;
+                    spawnModifier.projectileToSpawnOnCollision = (Gungeon.Game.Items["flak_bullets"]).GetComponent<ComplexProjectileModifier>().CollisionSpawnProjectile;
+                    spawnModifier.collisionSpawnStyle = SpawnProjModifier.CollisionSpawnStyle.FLAK_BURST;
                 }
                 // twerk
                 if(HasTrait(GeneDriver.TraitType.WIGGLE)){
@@ -643,8 +643,8 @@ namespace ScienceGunMad
                     // Teleport settings are copied from an enemy bullet with double the trigger
                     // distance, 90% of the behind-target distance, and a fixed 2 teleports. If
                     // that bullet or its modifier is missing, the trait does nothing.
-                    GameObject rog = EnemyDatabase.GetOrLoadByGuid("56fb939a434140308b8f257f0f447829").bulletBank.GetBullet("rogue").BulletObject;
-                    Projectile bullet = rog.GetComponent<Projectile>();
+                    GameObject rogueBullet = EnemyDatabase.GetOrLoadByGuid("56fb939a434140308b8f257f0f447829").bulletBank.GetBullet("rogue").BulletObject;
+                    Projectile bullet = rogueBullet.GetComponent<Projectile>();
                     if (bullet != null)
                     {
                         TeleportProjModifier teleyBullet = bullet.GetComponent<TeleportProjModifier>();
@@ -685,12 +685,12 @@ namespace ScienceGunMad
             yield return null;
             fired.AdjustPlayerBeamTint(tint, 3, 0f);
         }
-        private void OnBounceContext(BounceProjModifier bonce, SpeculativeRigidbody eh){
-            if(bonce && bonce.projectile){
+        private void OnBounceContext(BounceProjModifier bouncer, SpeculativeRigidbody hitRigidbody){
+            if(bouncer && bouncer.projectile){
                 // On a bounce, the bullet is sent from where it was back toward the companion's
                 // centre.
-                bonce.projectile.SendInDirection(Alexandria.Misc.MathsAndLogicHelper.CalculateVectorBetween(
-                    bonce.projectile.LastPosition, (Vector3)this.specRigidbody.UnitCenter), false, true);
+                bouncer.projectile.SendInDirection(Alexandria.Misc.MathsAndLogicHelper.CalculateVectorBetween(
+                    bouncer.projectile.LastPosition, this.specRigidbody.UnitCenter), false, true);
             }
         }
         private IEnumerator AdditionalEffects(SpeculativeRigidbody target, Vector2 directionTo, Vector2 closestPointOnTarget)
@@ -704,18 +704,18 @@ namespace ScienceGunMad
             }
             if (HasTrait(GeneDriver.TraitType.TELEPORTATION))
             {
-                GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(ResourceCache.Acquire("Global VFX/VFX_Item_Spawn_Poof"));
-                tk2dBaseSprite component2 = gameObject.GetComponent<tk2dBaseSprite>();
-                component2.PlaceAtPositionByAnchor(base.sprite.WorldCenter.ToVector3ZUp(0f) + new Vector3(0f, 0.5f, 0f), tk2dBaseSprite.Anchor.MiddleCenter);
-                component2.HeightOffGround = 5f;
-                component2.UpdateZDepth();
+                GameObject poof = (GameObject)UnityEngine.Object.Instantiate(ResourceCache.Acquire("Global VFX/VFX_Item_Spawn_Poof"));
+                tk2dBaseSprite poofSprite = poof.GetComponent<tk2dBaseSprite>();
+                poofSprite.PlaceAtPositionByAnchor(base.sprite.WorldCenter.ToVector3ZUp(0f) + new Vector3(0f, 0.5f, 0f), tk2dBaseSprite.Anchor.MiddleCenter);
+                poofSprite.HeightOffGround = 5f;
+                poofSprite.UpdateZDepth();
                 // Moves onto the target's closest point. The rigidbody is then reinitialised so
                 // collision follows the new transform position.
                 base.transform.position = closestPointOnTarget.ToVector3ZisY(0);
-                SpeculativeRigidbody component = base.GetComponent<SpeculativeRigidbody>();
-                if (component)
+                SpeculativeRigidbody rigidbody = base.GetComponent<SpeculativeRigidbody>();
+                if (rigidbody)
                 {
-                    component.Reinitialize();
+                    rigidbody.Reinitialize();
                 }
             }
             if (HasTrait(GeneDriver.TraitType.BULLET_REFLECTION))
@@ -815,8 +815,7 @@ namespace ScienceGunMad
             get
             {
                 // Used as the delay after each attack, so a larger value means slower attacks.
-                var d = ModifyByStats(this.profile.fireRate, GeneDriver.MutantStatType.FIRERATE, this.profile);
-                return d;
+                return ModifyByStats(this.profile.fireRate, GeneDriver.MutantStatType.FIRERATE, this.profile);
             }
         }
         private float Spread
