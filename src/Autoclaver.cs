@@ -32,7 +32,7 @@ namespace ScienceGunMad
             // Moves the item from the old console name to the sgm prefix, so spawn commands use
             // "sgm:autoclaver".
             Game.Items.Rename("outdated_gun_mods:autoclaver", "sgm:autoclaver");
-            var behav = gun.gameObject.AddComponent<Autoclaver>();
+            gun.gameObject.AddComponent<Autoclaver>();
 
             gun.SetShortDescription("Prevents Guntamination");
             gun.SetLongDescription("A portable autoclave intended to be used for the ranged sterilization of laboratory equipment. Very popular among germophobes." +

@@ -27,7 +27,7 @@ namespace ScienceGunMad
             Gun gun = ETGMod.Databases.Items.NewGun("Centrifuger", "centrifuger");
 
             Game.Items.Rename("outdated_gun_mods:centrifuger", "sgm:centrifuger");
-            var behav = gun.gameObject.AddComponent<Centrifuger>();
+            gun.gameObject.AddComponent<Centrifuger>();
 
             gun.SetShortDescription("Spiiiiiiiiin!");
             gun.SetLongDescription("A telekinetic tool used as both a novel method for centrifuging samples and for the entertainment of bored researchers, the Centrifuger was" +
@@ -51,11 +51,11 @@ namespace ScienceGunMad
             gun.SetBaseMaxAmmo(600);
             gun.gunClass = GunClass.EXPLOSIVE;
 
-            var notstupidbullets = ProjectileUtility.InstantiateAndFakeprefab((PickupObjectDatabase.GetById(56) as Gun).DefaultModule.projectiles[0]);
-            notstupidbullets.baseData.damage = 3f;
+            var projectile = ProjectileUtility.InstantiateAndFakeprefab((PickupObjectDatabase.GetById(56) as Gun).DefaultModule.projectiles[0]);
+            projectile.baseData.damage = 3f;
             // Every shot carries the orbit-proc handler.
-            var orbital = notstupidbullets.gameObject.AddComponent<CentrifugerBullets>();
-            VFXToolbox.AnimateProjectile(notstupidbullets, new List<string>() 
+            projectile.gameObject.AddComponent<CentrifugerBullets>();
+            VFXToolbox.AnimateProjectile(projectile, new List<string>() 
             {
                 "centrifugerproj_001",
                 "centrifugerproj_002",
@@ -72,8 +72,8 @@ namespace ScienceGunMad
                 VFXToolbox.ConstructListOfSameValues<IntVector2?>(null, 4),
                 VFXToolbox.ConstructListOfSameValues<Projectile>(null, 4), 0);
             // Takes item 61's hit effects by reference, not as a copy.
-            notstupidbullets.hitEffects = (PickupObjectDatabase.GetById(61) as Gun).DefaultModule.projectiles[0].hitEffects;
-            gun.DefaultModule.projectiles[0] = notstupidbullets;
+            projectile.hitEffects = (PickupObjectDatabase.GetById(61) as Gun).DefaultModule.projectiles[0].hitEffects;
+            gun.DefaultModule.projectiles[0] = projectile;
             gun.DefaultModule.ammoType = GameUIAmmoType.AmmoType.CUSTOM;
             gun.DefaultModule.customAmmoType = CustomClipAmmoTypeToolbox.AddCustomAmmoType("Centrifuger Bullets",
                 "ScienceGunMad/Resources/GunClips/centrifuger_clipfull",

@@ -20,7 +20,7 @@ namespace ScienceGunMad
             Gun gun = ETGMod.Databases.Items.NewGun("Eppendorfle", "eppendorfle");
             Game.Items.Rename("outdated_gun_mods:eppendorfle", "sgm:eppendorfle");
             
-            var behav = gun.gameObject.AddComponent<Eppendorfle>();
+            gun.gameObject.AddComponent<Eppendorfle>();
 
             gun.SetShortDescription("For a Lysis");
             gun.SetLongDescription(

@@ -19,7 +19,7 @@ namespace ScienceGunMad
             Gun gun = ETGMod.Databases.Items.NewGun("G(un) Protein", "gunprotein");
             Game.Items.Rename("outdated_gun_mods:g(un)_protein", "sgm:gun_protein");
 
-            var behav = gun.gameObject.AddComponent<GunProtein>();
+            gun.gameObject.AddComponent<GunProtein>();
 
             gun.SetShortDescription("Agunistic Interaction");
             gun.SetLongDescription("Grows stronger with each gun its wielder carries." +

@@ -20,7 +20,7 @@ namespace ScienceGunMad
             // The rename moves the item from its old console id to the sgm prefix so it can be
             // spawned by the new name.
             Game.Items.Rename("outdated_gun_mods:hippocratic_oath", "sgm:hippocratic_oath");
-            var behav = gun.gameObject.AddComponent<HippocraticOath>();
+            gun.gameObject.AddComponent<HippocraticOath>();
             gun.SetShortDescription("100% Bullet Availability");
             gun.SetLongDescription("These advanced capsules contain a highly caustic and mutagenic chemical, yet each pack is too small to guarantee a lethal dose.\n\nTo combat this, they have been designed to stick to the body surfaces of the living and the Gundead alike, building up in number before collectively intravenously injecting their payload as the weapon is reloaded.");
 			gun.SetupSprite(null, "hippocraticoath_idle_001", 8);

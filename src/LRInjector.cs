@@ -20,7 +20,7 @@ namespace ScienceGunMad
             
             // Attaches the Eppendorfle behaviour, so these shots get the same Lab Accident
             // poison-pool handling.
-            var behav = gun.gameObject.AddComponent<Eppendorfle>();
+            gun.gameObject.AddComponent<Eppendorfle>();
 
             gun.SetShortDescription("Better Not Hit a Nerve");
             gun.SetLongDescription(
